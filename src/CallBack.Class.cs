@@ -3,7 +3,6 @@ using System.Text;
 
 using Backend.Network.ProtocolSdk;
 
-using Lib.AVFormat.Helper;
 using Lib.Framework;
 
 namespace Lib.Network

@@ -239,6 +239,24 @@ namespace Lib.Network
             }
         }
         #endregion gfx
+        /// <summary>
+        /// SetLoop payload, sent between the header and the end mark.
+        /// </summary>
+        [StructLayout(LayoutKind.Sequential, Pack = 1)]
+        public struct SetLoopParam
+        {
+            public LoopModeEnum loopMode;
+            public Guid commandId;
+            public int loopCnt;
+
+            public SetLoopParam(LoopModeEnum loopMode, Guid commandId, int loopCnt)
+            {
+                this.loopMode = loopMode;
+                this.commandId = commandId;
+                this.loopCnt = loopCnt;
+            }
+        }
+
         #region Player Gang Param
         /// <summary>
         /// Send command PlayerGangParam.

@@ -1,12 +1,11 @@
 using Backend.Network.ProtocolSdk;
-using Datas;
+using static Lib.Network.Datas;
 using Lib.Framework;
 using Lib.NetworkEngine;
 using Lib.Serialize;
 using System;
 using System.Collections.Generic;
 using System.Text;
-using static Backend.Network.ProtocolSdk.CallBackDelegate;
 using Logger = Lib.Log.Logger;
 
 namespace Lib.Network.Tcp;

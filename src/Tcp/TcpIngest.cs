@@ -12,7 +12,7 @@ using Lib.Log;
 using Lib.NetworkEngine;
 using Lib.NetworkEngine.Tcp;
 using Lib.Serialize;
-using Datas;
+using static Lib.Network.Datas;
 
 #endregion
 

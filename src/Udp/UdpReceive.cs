@@ -194,7 +194,7 @@ namespace Lib.Network.Udp
                 }
 
                 keys.Clear();
-                var index = 1;
+                var index = 0;
                 foreach (var key in _cache.Keys)
                 {
                     index++;

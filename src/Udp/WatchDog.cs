@@ -263,7 +263,7 @@ namespace Lib.Network.Udp
                 var MsgByte = buffer[index];
                 index++;
 
-                if (MsgByte == (byte)ReturnTypeEnum.ActualStatus)
+                if (MsgByte == (byte)ReturnTypeEnum.BackendStatusReply)
                 {
                     this.Info.Frame2TcStatus = (BackendStatusEnum)buffer[index];
                     index++;
@@ -275,12 +275,12 @@ namespace Lib.Network.Udp
                     this.Info.Frame2TcStatusDescription = Encoding.UTF8.GetString(buffer, index, (int)lenMes);
                     index += (int)lenMes;
                 }
-                else if (MsgByte == (byte)ReturnTypeEnum.ActualConfigFormat)
+                else if (MsgByte == (byte)ReturnTypeEnum.FormatReply)
                 {
                     this.Info.LastFormat = BitConverter.ToBoolean(buffer, index);
                     index++;
                 }
-                else if (MsgByte == (byte)ReturnTypeEnum.GetServerType)
+                else if (MsgByte == (byte)ReturnTypeEnum.GetServerTypeReply)
                 {
                     this.Info.ServerType = (ServerType)BitConverter.ToUInt32(buffer, index);
                     index += 4;
@@ -289,19 +289,19 @@ namespace Lib.Network.Udp
                     this.Info.ServerTypeDescription = Encoding.UTF8.GetString(buffer, index, (int)length);
                     index += (int)length;
                 }
-                else if (MsgByte == (byte)ReturnTypeEnum.ExportConfig)
+                else if (MsgByte == (byte)ReturnTypeEnum.ExportConfigToUIReply)
                 {
                     uint length = BitConverter.ToUInt32(buffer, index);
                     index += 4;
                     this.Info.LastConfig = Encoding.UTF8.GetString(buffer, index, (int)length);
                     index += (int)length;
                 }
-                else if (MsgByte == (byte)ReturnTypeEnum.ActualImportConfigFinished)
+                else if (MsgByte == (byte)ReturnTypeEnum.ImportConfigReply)
                 {
                     this.Info.LastImportConfig = BitConverter.ToBoolean(buffer, index);
                     index++;
                 }
-                else if (MsgByte == (byte)ReturnTypeEnum.GetConnectorsPic)
+                else if (MsgByte == (byte)ReturnTypeEnum.GetConnectorPicReply)
                 {
                     int length = BitConverter.ToInt32(buffer, index);
                     index += 4;
@@ -309,12 +309,12 @@ namespace Lib.Network.Udp
                     this.Info.ConnectorPic = pic;
                     index += length;
                 }
-                else if (MsgByte == (byte)ReturnTypeEnum.GetExportlogs)
+                else if (MsgByte == (byte)ReturnTypeEnum.ExportLogsReply)
                 {
                     bool result = BitConverter.ToBoolean(buffer, index);
                     index += 1;
                 }
-                else if (MsgByte == (byte)ReturnTypeEnum.EditLicense)
+                else if (MsgByte == (byte)ReturnTypeEnum.EditLicenseReply)
                 {
                     OperationType operationType = (OperationType)buffer[index];
                     index += 1;
@@ -332,7 +332,7 @@ namespace Lib.Network.Udp
                     };
                     this.Info.EiditLicesenInfo = lInfo;
                 }
-                else if (MsgByte == (byte)ReturnTypeEnum.GetDiskCapacity)
+                else if (MsgByte == (byte)ReturnTypeEnum.DiskCapacityReply)
                 {
                     DiskCapacity temp = new DiskCapacity();
                     index = temp.Decode(buffer, index);
@@ -347,13 +347,13 @@ namespace Lib.Network.Udp
                         this.Info.DiskCapacity.Add(temp.DriveLetter, temp);
                     }
                 }
-                else if (MsgByte == (byte)ReturnTypeEnum.GetBackendVersion)
+                else if (MsgByte == (byte)ReturnTypeEnum.GetBackEndVersionReply)
                 {
                     BackendVerion backendVerion = new BackendVerion();
                     index = backendVerion.Decode(buffer, index);
                     this.Info.BackendVersion = backendVerion.Version;
                 }
-                else if (MsgByte == (byte)ReturnTypeEnum.GetProtocolVersion)
+                else if (MsgByte == (byte)ReturnTypeEnum.GetProtocolVersionReply)
                 {
                     ProtocolVerion temp = new ProtocolVerion();
                     index = temp.Decode(buffer, index);
@@ -445,7 +445,7 @@ namespace Lib.Network.Udp
             {
                 List<byte> buffer = new List<byte>();
                 AddHeader(buffer);
-                buffer.Add((byte)OperationTypeUdp.Register);
+                buffer.Add((byte)DogCmdTypeEnum.registerUI);
                 AddFooter(buffer);
                 Send(buffer.ToArray());
             }
@@ -461,7 +461,7 @@ namespace Lib.Network.Udp
             {
                 List<byte> buffer = new List<byte>();
                 AddHeader(buffer);
-                buffer.Add((byte)OperationTypeUdp.UnRegister);
+                buffer.Add((byte)DogCmdTypeEnum.unregisterUI);
                 AddFooter(buffer);
                 Send(buffer.ToArray());
             }
@@ -478,7 +478,7 @@ namespace Lib.Network.Udp
                 List<byte> buffer = new List<byte>();
                 AddHeader(buffer);
 
-                buffer.Add((byte)OperationTypeUdp.Stop);
+                buffer.Add((byte)DogCmdTypeEnum.shutdownBackend);
                 AddFooter(buffer);
                 Send(buffer.ToArray());
             }
@@ -495,7 +495,7 @@ namespace Lib.Network.Udp
                 List<byte> buffer = new List<byte>();
                 AddHeader(buffer);
 
-                buffer.Add((byte)OperationTypeUdp.Start);
+                buffer.Add((byte)DogCmdTypeEnum.startBackend);
                 AddFooter(buffer);
                 Send(buffer.ToArray());
             }
@@ -512,7 +512,7 @@ namespace Lib.Network.Udp
                 List<byte> buffer = new List<byte>();
                 AddHeader(buffer);
 
-                buffer.Add((byte)OperationTypeUdp.Format);
+                buffer.Add((byte)DogCmdTypeEnum.formatBackend);
                 AddFooter(buffer);
                 Send(buffer.ToArray());
             }
@@ -530,7 +530,7 @@ namespace Lib.Network.Udp
                 List<byte> buffer = new List<byte>();
                 AddHeader(buffer);
 
-                buffer.Add((byte)OperationTypeUdp.ImportConfig);
+                buffer.Add((byte)DogCmdTypeEnum.ImportConfig);
                 // The body is a 4-byte byte count followed by the UTF-8 bytes. For example, "ab"
                 // is sent as 02 00 00 00 61 62.
                 buffer.AddRange(BitConverter.GetBytes((uint)temp.Length));
@@ -552,7 +552,7 @@ namespace Lib.Network.Udp
                 List<byte> buffer = new List<byte>();
                 AddHeader(buffer);
 
-                buffer.Add((byte)OperationTypeUdp.ExportConfig);
+                buffer.Add((byte)DogCmdTypeEnum.ExportConfig);
                 AddFooter(buffer);
                 Send(buffer.ToArray());
             }
@@ -569,7 +569,7 @@ namespace Lib.Network.Udp
                 List<byte> buffer = new List<byte>();
                 AddHeader(buffer);
 
-                buffer.Add((byte)OperationTypeUdp.GetDiskCapacity);
+                buffer.Add((byte)DogCmdTypeEnum.GetDiskCapacity);
                 // Convert.ToByte throws for characters above 255. That exception is caught and
                 // logged under the ExportConfig label.
                 buffer.Add(Convert.ToByte(driveLetter));
@@ -590,7 +590,7 @@ namespace Lib.Network.Udp
                 List<byte> buffer = new List<byte>();
                 AddHeader(buffer);
 
-                buffer.Add((byte)OperationTypeUdp.GetActualStatus);
+                buffer.Add((byte)DogCmdTypeEnum.GetBackendStatus);
                 AddFooter(buffer);
                 Send(buffer.ToArray());
             }
@@ -607,7 +607,7 @@ namespace Lib.Network.Udp
                 List<byte> buffer = new List<byte>();
                 AddHeader(buffer);
 
-                buffer.Add((byte)OperationTypeUdp.GetServerType);
+                buffer.Add((byte)DogCmdTypeEnum.GetServerType);
                 AddFooter(buffer);
                 Send(buffer.ToArray());
             }
@@ -624,7 +624,7 @@ namespace Lib.Network.Udp
                 List<byte> buffer = new List<byte>();
                 AddHeader(buffer);
 
-                buffer.Add((byte)OperationTypeUdp.GetConnectorsPic);
+                buffer.Add((byte)DogCmdTypeEnum.GetConnectorsPic);
                 AddFooter(buffer);
                 Send(buffer.ToArray());
             }
@@ -641,7 +641,7 @@ namespace Lib.Network.Udp
                 List<byte> buffer = new List<byte>();
                 AddHeader(buffer);
 
-                buffer.Add((byte)OperationTypeUdp.GetExportlogs);
+                buffer.Add((byte)DogCmdTypeEnum.ExportLogs);
                 AddFooter(buffer);
                 Send(buffer.ToArray());
             }
@@ -658,7 +658,7 @@ namespace Lib.Network.Udp
                 List<byte> buffer = new List<byte>();
                 AddHeader(buffer);
 
-                buffer.Add((byte)OperationTypeUdp.EditLicense);
+                buffer.Add((byte)DogCmdTypeEnum.EditLicense);
                 buffer.Add((byte)operationType);
                 byte[] license = liense.StringToBytes(System.Text.Encoding.ASCII);
                 // The length prefix is a signed Int32 of the ASCII byte count, which matches the
@@ -681,7 +681,7 @@ namespace Lib.Network.Udp
                 List<byte> buffer = new List<byte>();
                 AddHeader(buffer);
 
-                buffer.Add((byte)OperationTypeUdp.ListLicense);
+                buffer.Add((byte)DogCmdTypeEnum.ListLicense);
                 AddFooter(buffer);
                 Send(buffer.ToArray());
             }
@@ -698,7 +698,7 @@ namespace Lib.Network.Udp
                 List<byte> buffer = new List<byte>();
                 AddHeader(buffer);
 
-                buffer.Add((byte)OperationTypeUdp.GetBackendVersion);
+                buffer.Add((byte)DogCmdTypeEnum.GetBackEndVersion);
                 AddFooter(buffer);
                 Send(buffer.ToArray());
             }
@@ -715,7 +715,7 @@ namespace Lib.Network.Udp
                 List<byte> buffer = new List<byte>();
                 AddHeader(buffer);
 
-                buffer.Add((byte)OperationTypeUdp.GetProtocolVersion);
+                buffer.Add((byte)DogCmdTypeEnum.GetProtocolVersion);
                 AddFooter(buffer);
                 Send(buffer.ToArray());
             }
