@@ -250,7 +250,7 @@ namespace Lib.Network.Udp
 
         /// <summary>
         /// Reply layout: header (4 bytes), 4 bytes that are skipped, a type byte, a type-specific
-        /// body, then an optional footer. For example, ActualStatus is at offset 8, the status at
+        /// body, then an optional footer. For example, BackendStatusReply is at offset 8, the status at
         /// 9, a UInt32 length at 10, and UTF-8 text from 14.
         /// </summary>
         private void DecodeBackend(byte[] buffer, IPEndPoint recieveEP)
