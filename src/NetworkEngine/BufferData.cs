@@ -25,5 +25,13 @@ namespace Lib.NetworkEngine
         public int Offset { get; set; }
 
         public string RemoteIp { get; set; }
+
+        /// <summary>
+        /// A ring of empty slots, numbered in order; each buffer grows to the largest frame it holds.
+        /// </summary>
+        internal static BufferData[] CreateRing(int size)
+        {
+            return Enumerable.Range(0, size).Select(i => new BufferData { Index = i, Buffer = Array.Empty<byte>() }).ToArray();
+        }
     }
 }

@@ -17,11 +17,7 @@ namespace Lib.NetworkEngine.Udp
         protected NetworkUDP(int port, int cycelSize)
         {
             Port = port;
-            _ring = new BufferData[cycelSize];
-            for (int i = 0; i < cycelSize; i++)
-            {
-                _ring[i] = new BufferData { Index = i, Buffer = Array.Empty<byte>() };
-            }
+            _ring = BufferData.CreateRing(cycelSize);
         }
 
         public int Port { get; set; }

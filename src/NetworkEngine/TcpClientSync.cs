@@ -24,11 +24,7 @@ namespace Lib.NetworkEngine.Tcp
         protected TcpClientSync(int size, int cycelSize)
         {
             _bufferSize = size * 1024;
-            _ring = new BufferData[cycelSize];
-            for (int i = 0; i < cycelSize; i++)
-            {
-                _ring[i] = new BufferData { Index = i, Buffer = Array.Empty<byte>() };
-            }
+            _ring = BufferData.CreateRing(cycelSize);
         }
 
         protected byte[] InfoSizeBuffer { get; set; }
