@@ -194,7 +194,7 @@ namespace Lib.Network.Udp
                 }
 
                 keys.Clear();
-                var index = 0;
+                var index = 1;
                 foreach (var key in _cache.Keys)
                 {
                     index++;

@@ -16,10 +16,13 @@ namespace Lib.Network.Tests
             _backend.Lines.Clear();
         }
 
+        // Four UDP keys make a 58-byte block, which the stand-in sends in two fragments.
+        private static readonly BroadcastInfoKey[] UdpKeys = { BroadcastInfoKey.Timecode, BroadcastInfoKey.PlayerStatus, (BroadcastInfoKey)21, (BroadcastInfoKey)22 };
+
         private static BroadcastClient Start(BroadCastType type, ConcurrentQueue<(BroadCastType Type, IBackendNotification[] Items)> received, bool isCache = false)
         {
             var client = new BroadcastClient("127.0.0.1", 40, UdpPort, type, 1024, 100, 100, 50);
-            client.UpdateBroadcastInfoKey(new[] { BroadcastInfoKey.Timecode, BroadcastInfoKey.PlayerStatus }, new[] { BroadcastInfoKey.PlayerStatus });
+            client.UpdateBroadcastInfoKey(new[] { BroadcastInfoKey.Timecode, BroadcastInfoKey.PlayerStatus }, UdpKeys);
             client.Init((ip, items, transport) => received.Enqueue((transport, items.ToArray())), (ip, connected) => { }, isCache);
             return client;
         }
@@ -51,10 +54,10 @@ namespace Lib.Network.Tests
             var received = new ConcurrentQueue<(BroadCastType Type, IBackendNotification[] Items)>();
             using var client = Start(BroadCastType.UDP, received);
 
-            Assert.True(_backend.Printed($"RegisterBroadcastInfosV2 cnl=0 udpPort={UdpPort} keys=[PlayerStatus]"));
+            Assert.True(_backend.Printed($"RegisterBroadcastInfosV2 cnl=0 udpPort={UdpPort} keys=[Timecode,PlayerStatus,21,22]"));
             Assert.True(Wait.Until(() => received.Count >= 3));
             Assert.All(received, f => Assert.Equal(BroadCastType.UDP, f.Type));
-            Assert.Equal(BroadcastInfoKey.PlayerStatus, received.First().Items.Single().Key);
+            Assert.Equal(UdpKeys, received.First().Items.Select(i => i.Key));
 
             client.ChangeBroadCastType(BroadCastType.TCP);
             Thread.Sleep(200);

@@ -45,13 +45,13 @@ namespace Lib.Network.Tests
             _sender.Send(stream.ToArray(), "127.0.0.1", Port);
         }
 
-        private UdpReceive Start(int maxDelay)
+        // MaxDelay stays 0, as BroadcastClient leaves it: the newest message is held back until the next one starts.
+        private UdpReceive Start()
         {
             var receive = new UdpReceive("127.0.0.1", 40, Port, null, 100, 100)
             {
                 ReceivedEvent = (ip, items, type) => _received.Enqueue(items.Select(i => i.Key).ToArray()),
             };
-            receive.UpdateControlValue(maxDelay, 40);
             receive.Init();
             Thread.Sleep(200);
             return receive;
@@ -60,11 +60,10 @@ namespace Lib.Network.Tests
         [Fact]
         public void FragmentsOutOfOrderJoinIntoOneList()
         {
-            using var receive = Start(1);
+            using var receive = Start();
             var block = Block(BroadcastInfoKey.Timecode, BroadcastInfoKey.PlayerStatus);
             Send(1, 1, 2, block[10..]);
             Send(1, 0, 2, block[..10]);
-            // With one message held back, the next one hands the first on.
             Send(2, 0, 1, Block(BroadcastInfoKey.Timecode));
 
             Assert.True(Wait.Until(() => _received.Count >= 1));
@@ -74,10 +73,11 @@ namespace Lib.Network.Tests
         [Fact]
         public void BadDatagramsAreDroppedAndTheNextMessageArrives()
         {
-            using var receive = Start(0);
+            using var receive = Start();
             Send(1, 0, 1, Block(BroadcastInfoKey.Timecode), stopMark: 0x12345678);
             Send(2, 3, 2, Block(BroadcastInfoKey.Timecode));
             Send(3, 0, 1, Block(BroadcastInfoKey.PlayerStatus));
+            Send(4, 0, 1, Block(BroadcastInfoKey.Timecode));
 
             Assert.True(Wait.Until(() => _received.Count >= 1));
             Thread.Sleep(100);
