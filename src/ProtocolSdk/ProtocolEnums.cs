@@ -56,6 +56,7 @@ namespace Backend.Network.ProtocolSdk
         EXPORT_STOP,
         STOP_EXPORT_AT_ONCE,
         EXPORT_SET_LOGO,
+        StopImportClip,
     }
 
     /// <summary>

@@ -553,6 +553,16 @@ namespace Lib.Network.Tcp
         {
             try
             {
+                var outList = new List<byte>();
+                Datas.SBaseCmd sendCmd = new() { StartMark = 0x49344449, cnl = 0, cmdType = CommandTypeEnum.StopImportClip };
+                outList.AddRange(sendCmd.StructToBytes());
+                outList.AddRange(BitConverter.GetBytes((uint)16));
+                outList.AddRange(commandId.ToByteArray());
+                outList.AddRange(BitConverter.GetBytes(0x4F344449));
+
+                base.SendMsg(outList.ToArray());
+
+                Logger.Info(this.LogType, $"call StopImportClip");
                 return true;
             }
             catch (Exception ex)

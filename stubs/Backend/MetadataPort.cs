@@ -15,6 +15,11 @@ namespace Backend.StandIn
         private readonly Dictionary<string, byte[]> _customInfo = new Dictionary<string, byte[]>();
         private readonly Dictionary<Guid, TgaImport> _imports = new Dictionary<Guid, TgaImport>();
 
+        /// <summary>
+        /// Command ids of the clip imports still running; StopImportClip takes one out.
+        /// </summary>
+        private readonly HashSet<Guid> _clipImports = new HashSet<Guid>();
+
         public MetadataPort(BackendServer server) : base(server)
         {
         }
@@ -246,21 +251,27 @@ namespace Backend.StandIn
                     var commandIdLength = r.ReadInt32();
                     var fileName = Ascii(r.ReadBytes(nameLength));
                     var commandId = ReadId(r, commandIdLength);
-                    return ($"importType={importType} file={fileName} commandId={commandId}", () => s.Reply(w =>
+                    return ($"importType={importType} file={fileName} commandId={commandId}", () =>
                     {
-                        w.Write((byte)ResultEventTypeEnum.ResultEvent_ImportProgress);
-                        w.Write(cnl);
-                        w.Write((int)importType);
-                        // The stand-in decodes no video: a file that is there counts as imported.
-                        w.Write((int)(File.Exists(fileName) ? ImportStatus.ImportSuccess : ImportStatus.ImportFail));
-                        w.Write(0UL);
-                        w.Write(0UL);
-                        WriteTimecode(w, 0);
-                        WriteTimecode(w, 0);
-                        w.Write(0UL);
-                        w.Write(0UL);
-                        WriteId(w, commandId);
-                    }));
+                        lock (_clipImports) _clipImports.Add(commandId);
+                        s.Reply(w => WriteImportProgress(w, cnl, importType, ImportStatus.Importing, commandId));
+                        Task.Delay(100).ContinueWith(_ =>
+                        {
+                            bool stopped;
+                            lock (_clipImports) stopped = !_clipImports.Remove(commandId);
+                            // The stand-in decodes no video: a file that is there counts as imported.
+                            var status = stopped ? ImportStatus.ImportCancel : File.Exists(fileName) ? ImportStatus.ImportSuccess : ImportStatus.ImportFail;
+                            s.Reply(w => WriteImportProgress(w, cnl, importType, status, commandId));
+                        });
+                    });
+                }
+                case CommandTypeEnum.StopImportClip:
+                {
+                    var commandId = ReadId(r, r.ReadInt32());
+                    return ($"commandId={commandId}", () =>
+                    {
+                        lock (_clipImports) _clipImports.Remove(commandId);
+                    });
                 }
                 case CommandTypeEnum.GetTimeIDByFrame_65:
                 {
@@ -330,6 +341,21 @@ namespace Backend.StandIn
             w.Write(name);
             WriteTimecode(w, p.FrameIn);
             WriteTimecode(w, p.FrameOut);
+        }
+
+        private static void WriteImportProgress(BinaryWriter w, int cnl, byte importType, ImportStatus status, Guid commandId)
+        {
+            w.Write((byte)ResultEventTypeEnum.ResultEvent_ImportProgress);
+            w.Write(cnl);
+            w.Write((int)importType);
+            w.Write((int)status);
+            w.Write(0UL);
+            w.Write(0UL);
+            WriteTimecode(w, 0);
+            WriteTimecode(w, 0);
+            w.Write(0UL);
+            w.Write(0UL);
+            WriteId(w, commandId);
         }
 
         private static void WriteCustomInfo(BinaryWriter w, string key, byte[] value, string tag)

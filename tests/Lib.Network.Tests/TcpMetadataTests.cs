@@ -107,10 +107,23 @@ namespace Lib.Network.Tests
             commandId = Guid.NewGuid();
             metadata.GetTimeID((CnlID)1, (CamID)4, new Datas.GetTimeIDRequest { refTimeID = 1000, backward_search = 1, numberOfFrameIn = 25 }, commandId);
             Expect($"time {commandId} 4 975");
+        }
 
-            commandId = Guid.NewGuid();
-            metadata.ImportClip(commandId, "/no/such/clip.mxf");
-            Expect($"import {commandId} ImportFail");
+        [Fact]
+        public void ClipImportsFinishUnlessStopped()
+        {
+            using var metadata = Connect();
+            var clip = Path.GetTempFileName();
+            var finished = Guid.NewGuid();
+            Assert.True(metadata.ImportClip(finished, clip));
+            Expect($"import {finished} Importing");
+            Expect($"import {finished} ImportSuccess");
+
+            var stopped = Guid.NewGuid();
+            Assert.True(metadata.ImportClip(stopped, clip));
+            Assert.True(metadata.StopImportClip(stopped));
+            Expect($"import {stopped} ImportCancel");
+            Assert.DoesNotContain($"import {stopped} ImportSuccess", _received);
         }
     }
 }
