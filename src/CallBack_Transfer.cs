@@ -26,12 +26,8 @@ namespace Lib.Network
             CamID = (CamID)BitConverter.ToUInt32(buffer, offset);
             offset += 4;
             
-            // Any nonzero flag marks the transfer as finished; a zero flag leaves TransferStatus
-            // at its previous value.
-            if (buffer[offset] > 0)
-            {
-                TransferStatus = Network.TransferStatus.Finished;
-            }
+            // Any nonzero flag marks the transfer as finished; a zero flag marks it as failed.
+            TransferStatus = buffer[offset] > 0 ? Network.TransferStatus.Finished : Network.TransferStatus.Error;
             offset++;
 
             var ilen = BitConverter.ToInt32(buffer, offset);

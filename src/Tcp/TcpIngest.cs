@@ -236,6 +236,7 @@ namespace Lib.Network.Tcp
                         {
                             if (CheckFooter(data, nextPointer))
                             {
+                                if (_currentTask?.IngestId == callBackTransfer.IngestId) _currentTask = null;
                                 Logger.Info(LogType, $"End ingest, id: {callBackTransfer.IngestId}");
                                 ReceivedEvent?.Invoke(IpAddress, callBackTransfer);
                             }
