@@ -332,6 +332,39 @@ namespace Lib.Network.Udp
                     };
                     this.Info.EiditLicesenInfo = lInfo;
                 }
+                else if (MsgByte == (byte)ReturnTypeEnum.ListLicenseReply)
+                {
+                    uint count = BitConverter.ToUInt32(buffer, index);
+                    index += 4;
+                    int size = Marshal.SizeOf<Dog_LicesenInfo>();
+                    List<LicenseItem> licensecodes = new List<LicenseItem>();
+                    for (uint i = 0; i < count; i++)
+                    {
+                        // ToCopy throws for a record that runs past the datagram.
+                        GCHandle handle = GCHandle.Alloc(buffer.ToCopy(index, size), GCHandleType.Pinned);
+                        Dog_LicesenInfo temp;
+                        try
+                        {
+                            temp = Marshal.PtrToStructure<Dog_LicesenInfo>(handle.AddrOfPinnedObject());
+                        }
+                        finally
+                        {
+                            handle.Free();
+                        }
+                        index += size;
+                        licensecodes.Add(new LicenseItem()
+                        {
+                            license = temp.license.BytesToString(0, temp.license.Length, Encoding.ASCII),
+                            macAddress = temp.macAddress.BytesToString(0, temp.macAddress.Length, Encoding.ASCII),
+                            productID = temp.productID,
+                            options = temp.options,
+                            dateInString = temp.dateInString.BytesToString(0, temp.dateInString.Length, Encoding.ASCII),
+                            dateOutString = temp.dateOutString.BytesToString(0, temp.dateOutString.Length, Encoding.ASCII),
+                            isValid = temp.isValid != 0
+                        });
+                    }
+                    this.Info.LicenseInfo = new LicenseInfo() { licensecodes = licensecodes };
+                }
                 else if (MsgByte == (byte)ReturnTypeEnum.DiskCapacityReply)
                 {
                     DiskCapacity temp = new DiskCapacity();

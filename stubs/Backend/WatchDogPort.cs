@@ -108,6 +108,10 @@ namespace Backend.StandIn
                         WriteText(w, license);
                     });
                     break;
+                case DogCmdTypeEnum.ListLicense:
+                    // It holds no licence: the list is empty.
+                    Reply(client, ReturnTypeEnum.ListLicenseReply, w => w.Write(0u));
+                    break;
                 case DogCmdTypeEnum.GetDiskCapacity:
                     var letter = r.ReadByte();
                     var drive = new DriveInfo(Path.GetPathRoot(AppContext.BaseDirectory));
