@@ -74,7 +74,7 @@ namespace Lib.Network.Tests
         [Fact]
         public void FinishedPngIsNotReportedAgainWhenTheConnectionDrops()
         {
-            var png = Path.GetTempFileName() + ".png";
+            var png = Path.Combine(Path.GetTempPath(), $"{Guid.NewGuid()}.png");
             File.WriteAllBytes(png, new byte[] { 0x89, 0x50, 0x4E, 0x47 });
             var listener = new TcpListener(IPAddress.Loopback, 27103);
             listener.Start();

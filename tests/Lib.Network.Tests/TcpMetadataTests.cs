@@ -113,7 +113,8 @@ namespace Lib.Network.Tests
         public void ClipImportsFinishUnlessStopped()
         {
             using var metadata = Connect();
-            var clip = Path.GetTempFileName();
+            // Any file that exists counts as imported: this test assembly serves.
+            var clip = typeof(TcpMetadataTests).Assembly.Location;
             var finished = Guid.NewGuid();
             Assert.True(metadata.ImportClip(finished, clip));
             Expect($"import {finished} Importing");
