@@ -121,6 +121,8 @@ namespace Lib.Network.Tcp
                             }
                             catch (Exception e)
                             {
+                                // Reported here, so a later connect must not report it again.
+                                _currentTask = null;
                                 callBackTransfer.TransferStatus = TransferStatus.Error;
                                 ReceivedEvent?.Invoke(IpAddress, callBackTransfer);
                                 Logger.Error(LogType, $"Ingest error: {callBackTransfer.FileName}", e);
@@ -169,7 +171,7 @@ namespace Lib.Network.Tcp
             try
             {
                 var fileInfo = new FileInfo(task.FileName);
-                var fileStream = fileInfo.OpenRead();
+                using var fileStream = fileInfo.OpenRead();
                 // The whole file is loaded into memory and sent as a single frame, so its length
                 // must fit in an int and in the receiver's buffer.
                 var FileData = new byte[fileInfo.Length];

@@ -118,5 +118,34 @@ namespace Lib.Network.Tests
                 File.Delete(png);
             }
         }
+
+        [Fact]
+        public void PngThatCouldNotBeSentIsNotReportedAgainOnConnect()
+        {
+            var png = Path.Combine(Path.GetTempPath(), $"{Guid.NewGuid()}.png");
+            File.WriteAllBytes(png, new byte[] { 0x89, 0x50, 0x4E, 0x47 });
+            var listener = new TcpListener(IPAddress.Loopback, 27103);
+            try
+            {
+                var received = new ConcurrentQueue<string>();
+                using var ingest = new TcpIngest("127.0.0.1", 40);
+                ingest.ReceivedEvent = (ip, cb) => received.Enqueue(((CallBack_Transfer)cb).TransferStatus.ToString());
+                ingest.Init();
+                // Nothing listens yet, so the send fails.
+                ingest.StartIngest((CamID)1, png, Guid.NewGuid());
+                Assert.True(Wait.Until(() => received.Count >= 1));
+
+                listener.Start();
+                using var backend = listener.AcceptTcpClient();
+                Assert.True(Wait.Until(() => ingest.IsConnected));
+                Thread.Sleep(100);
+                Assert.Equal(new[] { "Error" }, received);
+            }
+            finally
+            {
+                listener.Stop();
+                File.Delete(png);
+            }
+        }
     }
 }
