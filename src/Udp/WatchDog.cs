@@ -28,6 +28,7 @@ namespace Lib.Network.Udp
         private readonly AutoResetEvent _autoResetEvent = new AutoResetEvent(false);
         private readonly InfoWachDogDelegate NotifyInfoWdgEvent;
         private readonly UdpClient udpClient;
+        private readonly List<UdpClient> _recClients = new List<UdpClient>();
         private readonly Ping _mPing = new Ping();
 
         private Action<bool> disposeAction;
@@ -106,6 +107,7 @@ namespace Lib.Network.Udp
                 // Binding to a specific address on the shared port gives each interface its own
                 // receive loop.
                 recClient.Client.Bind(new IPEndPoint(IPAddress.Parse(ip), this._localPort));
+                this._recClients.Add(recClient);
 
                 Task.Factory.StartNew(() => { this.RecvThread(recClient); }, TaskCreationOptions.LongRunning);
 
@@ -190,8 +192,8 @@ namespace Lib.Network.Udp
         }
 
         /// <summary>
-        /// Receive blocks with no timeout. After dispose, this loop exits only when one more
-        /// datagram arrives or the socket is closed elsewhere.
+        /// Receive blocks with no timeout. Dispose closes the socket, which ends the wait, and the
+        /// loop exits.
         /// </summary>
         public void RecvThread(UdpClient udpReceive)
         {
@@ -232,9 +234,9 @@ namespace Lib.Network.Udp
                 }
                 catch (SocketException ex)
                 {
-                    // Error code 10004 is WSAEINTR. It is skipped so an interrupted blocking call
-                    // does not log an error.
-                    if (ex.ErrorCode != 10004)
+                    // Interrupted is WSAEINTR (10004), also where ErrorCode holds the system's own
+                    // number. It is skipped so an interrupted blocking call does not log an error.
+                    if (ex.SocketErrorCode != SocketError.Interrupted)
                     {
                         Lib.Log.Logger.Error(_logType, $"Receive message error. ip: {localEP?.Address}, port: {localEP?.Port}", ex);
                     }
@@ -438,8 +440,7 @@ namespace Lib.Network.Udp
 
         /// <summary>
         /// Safe to call more than once: only the first call sets the flag, wakes DoWork, sends
-        /// UnRegister and replaces Info. Sockets are not closed here; the loops close them when
-        /// they exit.
+        /// UnRegister, closes the sender and the receive sockets, and replaces Info.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
@@ -450,6 +451,8 @@ namespace Lib.Network.Udp
                     this._disposedValue = true;
                     this._autoResetEvent.Set();
                     this.UnRegisterUi();
+                    this.udpClient.Close();
+                    this._recClients.ForEach(recClient => recClient.Close());
                     // Info is replaced with a default instance, so a notification raised after
                     // this point carries the default values rather than the last known state.
                     this.Info = new InfoWachDog();

@@ -39,6 +39,21 @@ namespace Lib.Network.Tests
             Assert.True(Wait.Until(() => watchDog.Info.Frame2TcStatus == BackendStatusEnum.Stopped));
             watchDog.StartBackend();
             Assert.True(Wait.Until(() => watchDog.Info.Frame2TcStatus == BackendStatusEnum.InvalidLicense));
+
+            // Dispose lets go of the local port: the sender and the receive socket are closed.
+            watchDog.Dispose();
+            Assert.True(Wait.Until(() =>
+            {
+                try
+                {
+                    new UdpClient(new IPEndPoint(IPAddress.Any, 28101)).Dispose();
+                    return true;
+                }
+                catch (SocketException)
+                {
+                    return false;
+                }
+            }, 2000));
         }
     }
 
