@@ -48,7 +48,7 @@ namespace Lib.Network.Tcp
                 // Frames are queued only while audio is enabled. When disabled, incoming frames
                 // are dropped.
                 this._msgQueue.Enqueue(data);
-                this._msgCount++;
+                Interlocked.Increment(ref this._msgCount);
             }
         }
 
@@ -65,15 +65,20 @@ namespace Lib.Network.Tcp
             Interlocked.Exchange(ref _msgCount, 0);
             if (isEnable)
             {
+                IsEnable = true;
                 _ = Task.Factory.StartNew(() =>
                 {
-                    IsEnable = true;
                     // Playback starts only once MaxDelay * 4 frames are queued. For example, with
                     // MaxDelay 5, playback waits for 20 frames. IsEnable is set first so that
-                    // frames start arriving to be counted.
-                    while (_msgCount < MaxDelay * 4)
+                    // frames start arriving to be counted. Audio disabled meanwhile ends the wait
+                    // without playing.
+                    while (IsEnable && _msgCount < MaxDelay * 4)
                     {
                         Thread.Sleep(1);
+                    }
+                    if (!IsEnable)
+                    {
+                        return;
                     }
                     Logger.Info(LogType, $"----------Start monitor audio, _msgCount {_msgCount}, MaxDelay {MaxDelay}, SendRate {SendRate}----------");
                     AudioDeviceMonitor.Play();
@@ -103,7 +108,7 @@ namespace Lib.Network.Tcp
                             if (_msgQueue.TryDequeue(out BufferData buffer))
                             {
                                 AudioDeviceMonitor.AddSamples(buffer.Buffer, 0, buffer.RealLength);
-                                _msgCount--;
+                                Interlocked.Decrement(ref _msgCount);
                             }
                             else
                             {
