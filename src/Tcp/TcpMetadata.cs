@@ -293,10 +293,11 @@ namespace Lib.Network.Tcp
                     // 16 is the byte length of the Guid that follows.
                     outList.AddRange(BitConverter.GetBytes((uint)(16)));
                     outList.AddRange(protectionID.ToByteArray());
-                    // The stamp uses the local clock when the command is built. The year goes out
-                    // as a short and the other fields as single bytes.
-                    Datas.ProtectionDate protectionDate = new() { year = (short)DateTime.Now.Year, month = (byte)DateTime.Now.Month, day = (byte)DateTime.Now.Day,
-                        hour = (byte)DateTime.Now.Hour, minute = (byte)DateTime.Now.Minute, second = (byte)DateTime.Now.Second };
+                    // The stamp uses the local clock when the command is built, read once. The year
+                    // goes out as a short and the other fields as single bytes.
+                    var now = DateTime.Now;
+                    Datas.ProtectionDate protectionDate = new() { year = (short)now.Year, month = (byte)now.Month, day = (byte)now.Day,
+                        hour = (byte)now.Hour, minute = (byte)now.Minute, second = (byte)now.Second };
                     outList.AddRange(protectionDate.StructToBytes());
                     var nameTemp = name.StringToBytes(Encoding.ASCII);
                     // The name is sent in a fixed 255-byte field padded with zeros. A name longer

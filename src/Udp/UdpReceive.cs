@@ -221,6 +221,7 @@ namespace Lib.Network.Udp
                     }
                     catch (Exception ex)
                     {
+                        hasNone = true;
                         Logger.Error(LogType, "CheckCacheData: package check error.", ex);
                     }
 
