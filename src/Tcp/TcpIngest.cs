@@ -193,9 +193,6 @@ namespace Lib.Network.Tcp
                 msg.AddRange(FileData);
                 msg.AddRange(BitConverter.GetBytes(1328825417)); //Footer
                 SendMsg(msg.ToArray());
-
-                fileStream.Close();
-                fileStream.Dispose();
             }
             catch (Exception e)
             {
