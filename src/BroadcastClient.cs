@@ -6,13 +6,13 @@ namespace Lib.Network
 {
     public class BroadcastClient : IDisposable
     {
-        public BroadcastClient(string ipAddress, int refreshRate, int udpPort, BroadCastType broadCastType, int udpbufferSize, int udpcycelSize, int tcpbufferSize, int tcpcycelSize)
+        public BroadcastClient(string ipAddress, int refreshRate, int udpPort, BroadCastType broadCastType, int udpbufferSize, int udpcycleSize, int tcpbufferSize, int tcpcycleSize)
         {
             BroadCastType = broadCastType;
             _tcpbufferSize = tcpbufferSize;
-            _tcpcycelSize = tcpcycelSize;
+            _tcpcycleSize = tcpcycleSize;
             _udpbufferSize = udpbufferSize;
-            _udpcycelSize = udpcycelSize;
+            _udpcycleSize = udpcycleSize;
             _udpPort = udpPort;
             _refreshRate = refreshRate;
             _beIP = ipAddress;
@@ -25,10 +25,10 @@ namespace Lib.Network
 
         private BroadcastInfoKey[] _tcpBroadcastInfoKey;
         private readonly int _tcpbufferSize;
-        private readonly int _tcpcycelSize;
+        private readonly int _tcpcycleSize;
         private BroadcastInfoKey[] _udpBroadcastInfoKey;
         private readonly int _udpbufferSize;
-        private readonly int _udpcycelSize;
+        private readonly int _udpcycleSize;
         private readonly int _udpPort;
         private readonly int _refreshRate;
         private readonly string _beIP;
@@ -42,7 +42,7 @@ namespace Lib.Network
             _receivedDelegate = receivedDelegate;
             _networkConnected = networkConnected;
 
-            TcpReceive = new Tcp.TcpReceive(_beIP, _refreshRate, null, _tcpbufferSize, _tcpcycelSize)
+            TcpReceive = new Tcp.TcpReceive(_beIP, _refreshRate, null, _tcpbufferSize, _tcpcycleSize)
             {
                 IsConnected = false,
                 ConnectedEvent = null,
@@ -59,7 +59,7 @@ namespace Lib.Network
             }
             else if (BroadCastType == BroadCastType.UDP)
             {
-                UdpMessage = new(_beIP, _refreshRate, _udpPort, null, _udpbufferSize, _udpcycelSize)
+                UdpMessage = new(_beIP, _refreshRate, _udpPort, null, _udpbufferSize, _udpcycleSize)
                 {
                     ReceivedEvent = receivedDelegate,
                 };
@@ -69,7 +69,7 @@ namespace Lib.Network
             else
             {
                 TcpReceive.ReceivedEvent = receivedDelegate;
-                UdpMessage = new(_beIP, _refreshRate, _udpPort, null, _udpbufferSize, _udpcycelSize)
+                UdpMessage = new(_beIP, _refreshRate, _udpPort, null, _udpbufferSize, _udpcycleSize)
                 {
                     ReceivedEvent = receivedDelegate,
                 };
@@ -94,7 +94,7 @@ namespace Lib.Network
                 TcpReceive.ReceivedEvent = null;
                 if (UdpMessage == null)
                 {
-                    UdpMessage = new(_beIP, _refreshRate, _udpPort, null, _udpbufferSize, _udpcycelSize)
+                    UdpMessage = new(_beIP, _refreshRate, _udpPort, null, _udpbufferSize, _udpcycleSize)
                     {
                         ReceivedEvent = _receivedDelegate,
                     };
@@ -108,7 +108,7 @@ namespace Lib.Network
                 
                 if (UdpMessage == null)
                 {
-                    UdpMessage = new(_beIP, _refreshRate, _udpPort, null, _udpbufferSize, _udpcycelSize)
+                    UdpMessage = new(_beIP, _refreshRate, _udpPort, null, _udpbufferSize, _udpcycleSize)
                     {
                         ReceivedEvent = _receivedDelegate,
                     };

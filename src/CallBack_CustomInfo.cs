@@ -40,12 +40,12 @@ namespace Lib.Network
             offset += valueByteCount;
             // The tag length comes after the value payload, so it can only be checked once the key
             // and value have been consumed.
-            var tagBytecount = BitConverter.ToInt32(buffer, offset);
+            var tagByteCount = BitConverter.ToInt32(buffer, offset);
             offset += 4;
-            if ((uint)tagBytecount > (uint)(buffer.Length - offset))
+            if ((uint)tagByteCount > (uint)(buffer.Length - offset))
                 throw new ArgumentOutOfRangeException(nameof(buffer));
-            Tag = Extension.BytesToString(buffer, offset, tagBytecount, Encoding.ASCII);
-            offset += tagBytecount;
+            Tag = Extension.BytesToString(buffer, offset, tagByteCount, Encoding.ASCII);
+            offset += tagByteCount;
             return offset;
         }
     }

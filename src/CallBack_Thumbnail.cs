@@ -33,20 +33,20 @@ namespace Lib.Network
             // remaining after them before anything is copied.
             var count = BitConverter.ToInt32(buffer, offset);
             offset += 4;
-            var ntCount = BitConverter.ToUInt32(buffer, offset);
+            var jpegByteCount = BitConverter.ToUInt32(buffer, offset);
             offset += 4;
             // The unsigned cast makes a negative count look huge, so it is rejected here and never
             // reaches the copy.
             if ((uint)count > (uint)(buffer.Length - offset))
                 throw new ArgumentOutOfRangeException(nameof(buffer));
-            if (ntCount > (uint)(buffer.Length - offset - count))
+            if (jpegByteCount > (uint)(buffer.Length - offset - count))
                 throw new ArgumentOutOfRangeException(nameof(buffer));
             // Guid.Parse throws when the ASCII text is not a valid GUID.
             CommandId = Guid.Parse(Extension.BytesToString(buffer, offset, count, Encoding.ASCII));
             offset += count;
-            JpegData = new byte[ntCount];
-            Buffer.BlockCopy(buffer, offset, JpegData, 0, (int)ntCount);
-            offset += (int)ntCount;
+            JpegData = new byte[jpegByteCount];
+            Buffer.BlockCopy(buffer, offset, JpegData, 0, (int)jpegByteCount);
+            offset += (int)jpegByteCount;
             return offset;
         }
     }

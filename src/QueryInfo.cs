@@ -44,10 +44,10 @@ namespace Lib.Network
             // Length prefix for the id. It is parsed only when it is exactly 16 bytes, but it is
             // always skipped, so any other length leaves the id empty while still keeping the read
             // position aligned.
-            var ntId = BitConverter.ToUInt32(buffer, offset);
+            var prtIdLen = BitConverter.ToUInt32(buffer, offset);
             offset += 4;
-            if (ntId == 16) ProtectiontId = buffer.ToGuid(offset);
-            offset += (int)ntId;
+            if (prtIdLen == 16) ProtectiontId = buffer.ToGuid(offset);
+            offset += (int)prtIdLen;
 
             offset = Date.Decode(buffer, offset);
 

@@ -6,7 +6,7 @@ namespace Lib.NetworkEngine.Udp
 {
     /// <summary>
     /// Receives UDP datagrams on a port of any local address, each into the next slot of a ring of
-    /// cycelSize buffers, and hands each to DecodeHeader then DecodeContent.
+    /// cycleSize buffers, and hands each to DecodeHeader then DecodeContent.
     /// </summary>
     public abstract class NetworkUDP : IDisposable
     {
@@ -14,10 +14,10 @@ namespace Lib.NetworkEngine.Udp
         private readonly BufferData[] _ring;
         private Socket _socket;
 
-        protected NetworkUDP(int port, int cycelSize)
+        protected NetworkUDP(int port, int cycleSize)
         {
             Port = port;
-            _ring = BufferData.CreateRing(cycelSize);
+            _ring = BufferData.CreateRing(cycleSize);
         }
 
         public int Port { get; set; }

@@ -8,7 +8,7 @@ namespace Lib.NetworkEngine.Tcp
     /// <summary>
     /// Keeps one TCP connection to IpAddress:Port open, reconnecting about once a second, and
     /// reads frames from it: a header of InfoSizeBuffer's size, then the content length that
-    /// DecodeHeader returns, into the next slot of a ring of cycelSize buffers.
+    /// DecodeHeader returns, into the next slot of a ring of cycleSize buffers.
     /// </summary>
     public abstract class TcpClientSync : IDisposable
     {
@@ -20,11 +20,11 @@ namespace Lib.NetworkEngine.Tcp
         private NetworkStream _stream;
 
         /// <param name="size">largest content in KiB</param>
-        /// <param name="cycelSize">number of ring slots</param>
-        protected TcpClientSync(int size, int cycelSize)
+        /// <param name="cycleSize">number of ring slots</param>
+        protected TcpClientSync(int size, int cycleSize)
         {
             _bufferSize = size * 1024;
-            _ring = BufferData.CreateRing(cycelSize);
+            _ring = BufferData.CreateRing(cycleSize);
         }
 
         protected byte[] InfoSizeBuffer { get; set; }
@@ -49,10 +49,10 @@ namespace Lib.NetworkEngine.Tcp
         /// <summary>
         /// Gets InfoSizeBuffer filled with a header and returns the length of the content after it.
         /// </summary>
-        protected abstract int DecodeHeader(byte[] buffe);
+        protected abstract int DecodeHeader(byte[] buffer);
 
         /// <summary>
-        /// Gets exactly the content of one frame, in a ring slot that is reused cycelSize frames
+        /// Gets exactly the content of one frame, in a ring slot that is reused cycleSize frames
         /// later.
         /// </summary>
         protected virtual void DecodeContent(in BufferData data)

@@ -17,8 +17,8 @@ namespace Lib.Network.Tcp
     {
         private int _msgCount;
 
-        public TcpAudio(string ipAddress, int refreshRate, int bufferSize = 20, int cycelSize = 50)
-            : base(bufferSize, refreshRate, cycelSize)
+        public TcpAudio(string ipAddress, int refreshRate, int bufferSize = 20, int cycleSize = 50)
+            : base(bufferSize, refreshRate, cycleSize)
         {
             // The header is a 4-byte Int32 frame length, read in DecodeHeader.
             this.InfoSizeBuffer = new byte[4];
@@ -36,9 +36,9 @@ namespace Lib.Network.Tcp
             base.Init();
         }
 
-        protected override int DecodeHeader(byte[] buffe)
+        protected override int DecodeHeader(byte[] buffer)
         {
-            return BitConverter.ToInt32(buffe, 0);
+            return BitConverter.ToInt32(buffer, 0);
         }
 
         protected override void DecodeContent(in BufferData data)

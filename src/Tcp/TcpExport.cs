@@ -14,8 +14,8 @@ public sealed class TcpExport : TcpMessageBase
 {
     public InfoControlerDelegate? ReceivedEvent { get; set; }
 
-    public TcpExport(string ipAddress, int refreshRate, int bufferSize = 5, int cycelSize = 50)
-        : base(bufferSize, refreshRate, cycelSize)
+    public TcpExport(string ipAddress, int refreshRate, int bufferSize = 5, int cycleSize = 50)
+        : base(bufferSize, refreshRate, cycleSize)
     {
         // Eight bytes are reserved for the reply header read by the base class before each message
         // body.
@@ -75,7 +75,7 @@ public sealed class TcpExport : TcpMessageBase
     public bool ExportClip(Guid taskId, string filePath, CamID camId, long timeIn, long timeOut, int gop, int bitrate,
         FileTypeEnum fileType, NetDriverEnum netDriver, AudioType audioType, AudioPreset audioPreset,
         CamID[] audioCamMap, byte[] audioMap, uint audioCount, uint audioBitSample, ExportPostion exportPostion,
-        int audioPort, int videoPort, string clipId, string clipName, string timeIns, string timeOuts, string duration, string keyworkds, bool isBurnOnTimeCode, 
+        int audioPort, int videoPort, string clipId, string clipName, string timeIns, string timeOuts, string duration, string keywords, bool isBurnOnTimeCode, 
         byte nslsmspeed,
         int slsmaudiomodel)
     {
@@ -139,8 +139,8 @@ public sealed class TcpExport : TcpMessageBase
             var timeInsBytes = timeIns.StringToBytes(Encoding.ASCII);
             var timeOutsBytes = timeOuts.StringToBytes(Encoding.ASCII);
             var durationBytes = duration.StringToBytes(Encoding.ASCII);
-            var keywordsBytes = keyworkds.StringToBytes(Encoding.Unicode);
-            var tempBytes = Guid.NewGuid().ToByteArray();
+            var keywordsBytes = keywords.StringToBytes(Encoding.Unicode);
+            var guidBytes = Guid.NewGuid().ToByteArray();
             // This table of ten 4-byte lengths must list the fields in the same order as the
             // payload appended below, since each length describes the bytes of the matching field.
             buffer.AddRange(BitConverter.GetBytes(filePathBytes.Length));
@@ -158,7 +158,7 @@ public sealed class TcpExport : TcpMessageBase
             buffer.AddRange(BitConverter.GetBytes(keywordsBytes.Length));
             // NewGuid bytes are always 16 long; a fresh value is generated for every call, so two
             // sends of the same export never carry the same trailing id.
-            buffer.AddRange(BitConverter.GetBytes(tempBytes.Length));
+            buffer.AddRange(BitConverter.GetBytes(guidBytes.Length));
             buffer.AddRange(filePathBytes);
             buffer.AddRange(taskId.ToByteArray());
             buffer.AddRange(clipIdBytes);
@@ -167,7 +167,7 @@ public sealed class TcpExport : TcpMessageBase
             buffer.AddRange(timeOutsBytes);
             buffer.AddRange(durationBytes);
             buffer.AddRange(keywordsBytes);
-            buffer.AddRange(tempBytes);
+            buffer.AddRange(guidBytes);
             // The trailing marker closes the frame after the payload; every command in this class
             // ends with the same value.
             buffer.AddRange(BitConverter.GetBytes(1328825417));
@@ -176,7 +176,7 @@ public sealed class TcpExport : TcpMessageBase
             Logger.Info(LogType, $"Call ExportClip, had sent the cmd to BE. task id: {taskId}, " +
                 $"filePath: {filePath.Trim0()}, channel: {camId}, timeIn: {timeIn}, timeOut: {timeOut}," +
                 $" gop: {gop}, bitrate: {bitrate}, fileType: {fileType}, netDriver: {netDriver}, audioType: {audioType}, audioCount: {audioCount}, clipid: {clipId}," +
-                $"clipName: {clipName},timeInS: {timeIns},timeOuts: {timeOuts},timeDuration: {duration},keyworkds: {keyworkds}");
+                $"clipName: {clipName},timeInS: {timeIns},timeOuts: {timeOuts},timeDuration: {duration},keywords: {keywords}");
 
             return true;
         }

@@ -26,8 +26,8 @@ namespace Lib.Network.Tcp
     {
         private readonly ConcurrentQueue<CallBack_Transfer> _mIngestTask;
         private CallBack_Transfer _currentTask;
-        public TcpIngest(string ipAddress, int refreshRate, int bufferSize = 5, int cycelSize = 50) : base(bufferSize,
-            refreshRate, cycelSize)
+        public TcpIngest(string ipAddress, int refreshRate, int bufferSize = 5, int cycleSize = 50) : base(bufferSize,
+            refreshRate, cycleSize)
         {
             _mIngestTask = new ConcurrentQueue<CallBack_Transfer>();
             InfoSizeBuffer = new byte[8];

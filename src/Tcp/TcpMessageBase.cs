@@ -24,7 +24,7 @@ namespace Lib.Network.Tcp
         protected ConcurrentQueue<BufferData> _msgQueue = new ConcurrentQueue<BufferData>();
         protected readonly AutoResetEvent _msgARE = new AutoResetEvent(false);
 
-        public TcpMessageBase(int size, int refreshRate, int cycelSize) : base(size, cycelSize)
+        public TcpMessageBase(int size, int refreshRate, int cycleSize) : base(size, cycleSize)
         {
             this.SendRate = refreshRate;
         }
@@ -81,11 +81,11 @@ namespace Lib.Network.Tcp
         /// The first 4 bytes must be the start marker and the next 4 give the content length. A
         /// wrong marker or a length larger than the buffer throws rather than being read.
         /// </summary>
-        protected override int DecodeHeader(byte[] buffe)
+        protected override int DecodeHeader(byte[] buffer)
         {
-            if (BitConverter.ToUInt32(buffe, 0) == 1228162121u)
+            if (BitConverter.ToUInt32(buffer, 0) == 1228162121u)
             {
-                int currentInfoLength = BitConverter.ToInt32(buffe, 4);
+                int currentInfoLength = BitConverter.ToInt32(buffer, 4);
                 if (currentInfoLength > _bufferSize)
                 {
                     throw new Exception(

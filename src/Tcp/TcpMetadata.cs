@@ -19,8 +19,8 @@ namespace Lib.Network.Tcp
     /// </summary>
     public sealed class TcpMetadata : TcpMessageBase
     {
-        public TcpMetadata(string ipAddress, int refreshRate, int bufferSize = 4096, int cycelSize = 50)
-            : base(bufferSize, refreshRate, cycelSize)
+        public TcpMetadata(string ipAddress, int refreshRate, int bufferSize = 4096, int cycleSize = 50)
+            : base(bufferSize, refreshRate, cycleSize)
         {
             this.InfoSizeBuffer = new byte[8];
             this.IpAddress = ipAddress;
@@ -100,7 +100,7 @@ namespace Lib.Network.Tcp
         /// <summary>
         /// 开始TGA导入
         /// </summary>
-        public bool StartImportTGA(Guid commandId, Guid tasiId, CnlID cnlId, TrainTypeEnum trainType)
+        public bool StartImportTGA(Guid commandId, Guid taskId, CnlID cnlId, TrainTypeEnum trainType)
         {
             try
             {
@@ -111,11 +111,11 @@ namespace Lib.Network.Tcp
                 Datas.SBaseCmd cmd = new() { StartMark = 0x49344449, cnl = (int)cnlId, cmdType = CommandTypeEnum.StartImportTGA_27 };
                 outList.AddRange(cmd.StructToBytes());
 
-                var tasiIdBytes = tasiId.ToByteArray();
+                var taskIdBytes = taskId.ToByteArray();
                 // All length fields come first and all bodies after them. A Guid always gives 16
                 // bytes, so both length fields here hold 16, one written as int and one as uint,
                 // each 4 bytes wide.
-                outList.AddRange(BitConverter.GetBytes(tasiIdBytes.Length));
+                outList.AddRange(BitConverter.GetBytes(taskIdBytes.Length));
 
                 var commandIdBytes = commandId.ToByteArray();
                 outList.AddRange(BitConverter.GetBytes((uint)commandIdBytes.Length));
@@ -124,8 +124,8 @@ namespace Lib.Network.Tcp
                 outList.AddRange(BitConverter.GetBytes((uint)trainType));
                 outList.AddRange(BitConverter.GetBytes((uint)trainType));
 
-                // Bodies follow in the same order as their length fields, tasi id then command id.
-                outList.AddRange(tasiIdBytes);
+                // Bodies follow in the same order as their length fields, task id then command id.
+                outList.AddRange(taskIdBytes);
                 outList.AddRange(commandIdBytes);
 
                 outList.AddRange(BitConverter.GetBytes(0x4F344449));
@@ -134,7 +134,7 @@ namespace Lib.Network.Tcp
                 // arrives later through ReceivedEvent.
                 base.SendMsg(outList.ToArray());
 
-                Logger.Info(this.LogType, $"StartImportTGA success. CommandId: {commandId}, TaskId: {tasiId}, CnlId: {cnlId}");
+                Logger.Info(this.LogType, $"StartImportTGA success. CommandId: {commandId}, TaskId: {taskId}, CnlId: {cnlId}");
 
                 return true;
             }
@@ -149,7 +149,7 @@ namespace Lib.Network.Tcp
         /// <summary>
         /// TGA文件导入
         /// </summary>
-        public bool ImportTGAFile(Guid commandId, Guid tasiId, CnlID cnlId, string tgaId, in byte[] frame)
+        public bool ImportTGAFile(Guid commandId, Guid taskId, CnlID cnlId, string tgaId, in byte[] frame)
         {
             try
             {
@@ -159,8 +159,8 @@ namespace Lib.Network.Tcp
                 Datas.SBaseCmd cmd = new() { StartMark = 0x49344449, cnl = (int)cnlId, cmdType = CommandTypeEnum.ImportTGAFile_28 };
                 outList.AddRange(cmd.StructToBytes());
 
-                var tasiIdBytes = tasiId.ToByteArray();
-                outList.AddRange(BitConverter.GetBytes(tasiIdBytes.Length));
+                var taskIdBytes = taskId.ToByteArray();
+                outList.AddRange(BitConverter.GetBytes(taskIdBytes.Length));
 
                 // Encoding.Unicode is UTF-16, two bytes per character, and the length field
                 // carries the byte count. For example, "ab" gives 4.
@@ -170,12 +170,12 @@ namespace Lib.Network.Tcp
                 var commandIdBytes = commandId.ToByteArray();
                 outList.AddRange(BitConverter.GetBytes((uint)commandIdBytes.Length));
 
-                // The order of the length fields is tasi, tga id, command id, frame. The bodies
-                // follow as tasi, tga id, frame, command id, so the frame bytes sit before the
+                // The order of the length fields is task id, tga id, command id, frame. The bodies
+                // follow as task id, tga id, frame, command id, so the frame bytes sit before the
                 // command id.
                 outList.AddRange(BitConverter.GetBytes(frame.Length));
 
-                outList.AddRange(tasiIdBytes);
+                outList.AddRange(taskIdBytes);
 
                 outList.AddRange(tgaIdBytes);
 
@@ -189,7 +189,7 @@ namespace Lib.Network.Tcp
 
                 base.SendMsg(outList.ToArray());
 
-                Logger.Info(this.LogType, $"ImportTGAFile success. CommandId: {commandId}, TaskId: {tasiId}, CnlId: {cnlId}, TgaId: {tgaId}, FrameSize: {frame.Length}");
+                Logger.Info(this.LogType, $"ImportTGAFile success. CommandId: {commandId}, TaskId: {taskId}, CnlId: {cnlId}, TgaId: {tgaId}, FrameSize: {frame.Length}");
 
                 return true;
             }
@@ -204,7 +204,7 @@ namespace Lib.Network.Tcp
         /// <summary>
         /// StopImportTGA
         /// </summary>
-        public bool StopImportTGA(Guid commandId, Guid tasiId, CnlID cnlId)
+        public bool StopImportTGA(Guid commandId, Guid taskId, CnlID cnlId)
         {
             try
             {
@@ -213,20 +213,20 @@ namespace Lib.Network.Tcp
                 Datas.SBaseCmd cmd = new() { StartMark = 0x49344449, cnl = (int)cnlId, cmdType = CommandTypeEnum.StopImportTGA_29 };
                 outList.AddRange(cmd.StructToBytes());
 
-                var tasiIdBytes = tasiId.ToByteArray();
-                outList.AddRange(BitConverter.GetBytes(tasiIdBytes.Length));
+                var taskIdBytes = taskId.ToByteArray();
+                outList.AddRange(BitConverter.GetBytes(taskIdBytes.Length));
 
                 var commandIdBytes = commandId.ToByteArray();
                 outList.AddRange(BitConverter.GetBytes((uint)commandIdBytes.Length));
 
-                outList.AddRange(tasiIdBytes);
+                outList.AddRange(taskIdBytes);
                 outList.AddRange(commandIdBytes);
 
                 outList.AddRange(BitConverter.GetBytes(0x4F344449));
 
                 base.SendMsg(outList.ToArray());
 
-                Logger.Info(this.LogType, $"StopImportTGA success. CommandId: {commandId}, TaskId: {tasiId}, CnlId: {cnlId}");
+                Logger.Info(this.LogType, $"StopImportTGA success. CommandId: {commandId}, TaskId: {taskId}, CnlId: {cnlId}");
 
                 return true;
             }
@@ -578,11 +578,11 @@ namespace Lib.Network.Tcp
         /// GFX 预加载，保证切至TGA的时候已经将tga加载好了
         /// </summary>
         /// <param name="commandId"></param>
-        /// <param name="tasiId"></param>
+        /// <param name="taskId"></param>
         /// <param name="cnlId"></param>
         /// <param name="tgaChannel"></param>
         /// <returns></returns>
-        public bool ProloadGFX(Guid commandId, Guid tasiId, CnlID cnlId, TgaChannelEnum tgaChannel)
+        public bool ProloadGFX(Guid commandId, Guid taskId, CnlID cnlId, TgaChannelEnum tgaChannel)
         {
             try
             {
@@ -593,13 +593,13 @@ namespace Lib.Network.Tcp
                 // other TGA commands.
                 outList.Add((byte)tgaChannel);
 
-                var tasiIdBytes = tasiId.ToByteArray();
-                outList.AddRange(BitConverter.GetBytes(tasiIdBytes.Length));
+                var taskIdBytes = taskId.ToByteArray();
+                outList.AddRange(BitConverter.GetBytes(taskIdBytes.Length));
 
                 var commandIdBytes = commandId.ToByteArray();
                 outList.AddRange(BitConverter.GetBytes((uint)commandIdBytes.Length));
 
-                outList.AddRange(tasiIdBytes);
+                outList.AddRange(taskIdBytes);
                 outList.AddRange(commandIdBytes);
 
                 outList.AddRange(BitConverter.GetBytes(0x4F344449));

@@ -22,8 +22,8 @@ namespace Lib.Network.Tcp
         private const int LeadMark = 1228162121;
         private const int EndMark = 1328825417;
 
-        public TcpReceive(string ipAddress, int refreshRate, string logName = null, int bufferSize = 100, int cycelSize = 50)
-            : base(bufferSize, refreshRate, cycelSize)
+        public TcpReceive(string ipAddress, int refreshRate, string logName = null, int bufferSize = 100, int cycleSize = 50)
+            : base(bufferSize, refreshRate, cycleSize)
         {
             // Eight-byte buffer handed to the base class for reading the frame size information.
             InfoSizeBuffer = new byte[8];

@@ -20,7 +20,7 @@ namespace Lib.Network.Udp
         protected readonly AutoResetEvent _msgARE;
         private readonly SortedDictionary<ulong, BufferData[]> _cache;
 
-        public UdpReceive(string ipAddress, int refreshRate, int port, string logName, int bufferSize = 100, int cycelSize = 100) : base(port, cycelSize)
+        public UdpReceive(string ipAddress, int refreshRate, int port, string logName, int bufferSize = 100, int cycleSize = 100) : base(port, cycleSize)
         {
             _msgQueue = new ConcurrentQueue<BufferData>();
             _msgARE = new AutoResetEvent(false);
@@ -57,17 +57,17 @@ namespace Lib.Network.Udp
         {
             if (BitConverter.ToUInt32(data.Buffer, 0) == 0x49344449u)
             {
-                var infoDataBufferLenght = BitConverter.ToInt32(data.Buffer, 4);
+                var infoDataBufferLength = BitConverter.ToInt32(data.Buffer, 4);
 
-                if (infoDataBufferLenght > BufferSize)
+                if (infoDataBufferLength > BufferSize)
                 {
-                    infoDataBufferLenght = 0;
-                    throw new Exception($"infoDataBufferLenght is too big. can received size: {BufferSize}, real size: {infoDataBufferLenght}, on {data.RemoteIp})");
+                    infoDataBufferLength = 0;
+                    throw new Exception($"infoDataBufferLength is too big. can received size: {BufferSize}, real size: {infoDataBufferLength}, on {data.RemoteIp})");
                 }
-                data.ShouldLength = infoDataBufferLenght;
-                data.RealLength = infoDataBufferLenght - 4;
+                data.ShouldLength = infoDataBufferLength;
+                data.RealLength = infoDataBufferLength - 4;
                 data.Offset = 8;
-                return infoDataBufferLenght;
+                return infoDataBufferLength;
             }
 
             throw new Exception("Bad Header Received on " + data.RemoteIp + ")");
@@ -133,7 +133,7 @@ namespace Lib.Network.Udp
                     //目前复合数据分 transport数据（0x1e） 和 音频峰值数据（0x25） ，transport使用的是retry 方式， 从0x1e 到0xff 是传输数据的类型 ，然后设计了头尾进行校验。
                     data.Offset += 1;  //已获得1个字节协议类型 0X1E
 
-                    var indentifier = BitConverter.ToUInt64(data.Buffer, data.Offset);//识别码  
+                    var identifier = BitConverter.ToUInt64(data.Buffer, data.Offset);//识别码  
                     data.Offset += 8;
 
                     uint offset = BitConverter.ToUInt32(data.Buffer, data.Offset);//偏移  从0开始
@@ -152,10 +152,10 @@ namespace Lib.Network.Udp
                             return;
                         }
 
-                        if (!_cache.TryGetValue(indentifier, out var fragments))
+                        if (!_cache.TryGetValue(identifier, out var fragments))
                         {
                             fragments = new BufferData[count];
-                            _cache.Add(indentifier, fragments);
+                            _cache.Add(identifier, fragments);
                         }
 
                         if (offset >= fragments.Length)

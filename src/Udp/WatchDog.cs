@@ -255,7 +255,7 @@ namespace Lib.Network.Udp
         /// body, then an optional footer. For example, BackendStatusReply is at offset 8, the status at
         /// 9, a UInt32 length at 10, and UTF-8 text from 14.
         /// </summary>
-        private void DecodeBackend(byte[] buffer, IPEndPoint recieveEP)
+        private void DecodeBackend(byte[] buffer, IPEndPoint receiveEP)
         {
             int index = 4;
             try
@@ -407,12 +407,12 @@ namespace Lib.Network.Udp
                     uint fmsgOut = BitConverter.ToUInt32(buffer, index);
                     if (fmsgOut != 0x4F344449)
                     {
-                        Lib.Log.Logger.Error(_logType, "BackendWachDogCmd : Bad Footer Received  on Backend " + recieveEP.Address?.ToString() + ", Port: " + this._localPort.ToString());
+                        Lib.Log.Logger.Error(_logType, "BackendWachDogCmd : Bad Footer Received  on Backend " + receiveEP.Address?.ToString() + ", Port: " + this._localPort.ToString());
                     }
                 }
                 else
                 {
-                    Lib.Log.Logger.Error(_logType, "BackendWachDogCmd : No Footer Received  on Backend " + recieveEP.Address?.ToString() + ", Port: " + recieveEP.Port.ToString());
+                    Lib.Log.Logger.Error(_logType, "BackendWachDogCmd : No Footer Received  on Backend " + receiveEP.Address?.ToString() + ", Port: " + receiveEP.Port.ToString());
                 }
                 // Listeners receive the same shared Info instance each time, tagged with the type
                 // that was just decoded.
@@ -420,7 +420,7 @@ namespace Lib.Network.Udp
             }
             catch (Exception ex)
             {
-                Lib.Log.Logger.Error(_logType, "BackendWachDogCmd : Error while decoding info Backend on " + recieveEP.Address?.ToString(), ex);
+                Lib.Log.Logger.Error(_logType, "BackendWachDogCmd : Error while decoding info Backend on " + receiveEP.Address?.ToString(), ex);
             }
         }
 
