@@ -37,7 +37,7 @@ namespace Lib.Network
 
         internal virtual int Decode(byte[] buffer, int offset)
         {
-            ResultEventType = (ResultEventTypeEnum)buffer[0 + offset]; ++offset;
+            ResultEventType = (ResultEventTypeEnum)buffer[offset]; ++offset;
             CommandResult = buffer[offset] != 0; ++offset;
 
             return offset;
@@ -58,7 +58,7 @@ namespace Lib.Network
 
         internal override int Decode(byte[] buffer, int offset)
         {
-            this.ResultEventType = (ResultEventTypeEnum)buffer[0 + offset]; ++offset;
+            this.ResultEventType = (ResultEventTypeEnum)buffer[offset]; ++offset;
             Status = buffer[offset] == 1; ++offset;
             VideoDelay = BitConverter.ToSingle(buffer, offset); offset += 4;
             AudioDelay = BitConverter.ToSingle(buffer, offset); offset += 4;
@@ -144,10 +144,9 @@ namespace Lib.Network
 
             offset = Date.Decode(buffer, offset);
 
-            var name = buffer.BytesToString(offset, 256, Encoding.ASCII);
+            Name = buffer.BytesToString(offset, 256, Encoding.ASCII);
             offset += 256;
 
-            Name = name;
             offset = TimeCodeIn.Decode(buffer, offset);
             offset = TimeCodeOut.Decode(buffer, offset);
 
@@ -349,7 +348,7 @@ namespace Lib.Network
 
         internal override int Decode(byte[] buffer, int offset)
         {
-            this.ResultEventType = (ResultEventTypeEnum)buffer[0 + offset]; ++offset;
+            this.ResultEventType = (ResultEventTypeEnum)buffer[offset]; ++offset;
             this.CamId = (CamID)BitConverter.ToUInt32(buffer, offset); offset += 4;
             try
             {
@@ -440,7 +439,7 @@ namespace Lib.Network
 
         internal override int Decode(byte[] buffer, int offset)
         {
-            ResultEventType = (ResultEventTypeEnum)buffer[0 + offset]; ++offset;
+            ResultEventType = (ResultEventTypeEnum)buffer[offset]; ++offset;
 
             CnlId = (CnlID)BitConverter.ToInt32(buffer, offset); offset += 4;
             this.ImportType = (ImportType)BitConverter.ToInt32(buffer, offset); offset += 4;
@@ -492,7 +491,6 @@ namespace Lib.Network
             }
             if (ProtectionItems == null || ProtectionItems.Length != (int)ProtectionCount)
             {
-                ProtectionItems = null;
                 ProtectionItems = new ProtectionItem[(int)ProtectionCount];
             }
             for (int i = 0; i < (int)ProtectionCount; i++)

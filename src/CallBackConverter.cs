@@ -10,7 +10,7 @@ namespace Lib.Network
 
         public static CallBackBase? Decode(byte[] buffer, ref int offset)
         {
-            var type = (ResultEventTypeEnum)buffer[(int)(offset)];
+            var type = (ResultEventTypeEnum)buffer[offset];
             CallBackBase? cb = null;
             if (_cache.ContainsKey(type))
             {

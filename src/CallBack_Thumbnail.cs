@@ -22,7 +22,7 @@ namespace Lib.Network
         {
             ResultEventType = (ResultEventTypeEnum)buffer[offset];
             offset += 1;
-            CnlId = (CnlID)(uint)BitConverter.ToInt32(buffer, offset);
+            CnlId = (CnlID)BitConverter.ToInt32(buffer, offset);
             offset += 4;
             CommandResult = buffer[offset] != 0;
             offset += 1;

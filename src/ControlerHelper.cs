@@ -92,7 +92,7 @@ namespace Lib.Network
             // after Camera31 to reach the switch.
             if (camId <= CamID.IShare_Camera31)
             {
-                return (CnlID)(uint)camId;
+                return (CnlID)camId;
             }
             switch (camId)
             {
@@ -176,7 +176,7 @@ namespace Lib.Network
             // number.
             if (channel <= CnlID.Replay31)
             {
-                return (CamID)(uint)channel;
+                return (CamID)channel;
             }
             switch (channel)
             {

@@ -53,9 +53,8 @@ namespace Lib.Network
 
             // Fixed 256-byte name field: the offset always moves by 256, whatever the length of
             // the text inside it.
-            var name = Extension.BytesToString(buffer, offset, 256, Encoding.ASCII);
+            Name = Extension.BytesToString(buffer, offset, 256, Encoding.ASCII);
             offset += 256;
-            Name = name;
 
             offset = TimeCodeIn.Decode(buffer, offset);
             offset = TimeCodeOut.Decode(buffer, offset);

@@ -215,7 +215,7 @@ public sealed class TcpExport : TcpMessageBase
             // byte 1 of slot 0 unconditionally, with no speed check.
             for (var i=0;i<8;i++)
             {
-                var byt = BitConverter.GetBytes((i));
+                var byt = BitConverter.GetBytes(i);
                 if (i == 0)
                 {
                     byt[0] = burnTimeCode;

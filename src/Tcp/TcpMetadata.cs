@@ -54,10 +54,9 @@ namespace Lib.Network.Tcp
                 // lines below can name the last type even when the decoder throws.
                 this.CommandEventTypeEnum = (ResultEventTypeEnum)data.Buffer[index];
 
-                CallBackBase item = null;
                 // The decoder moves index past the bytes it used, and the footer check depends on
                 // that final position.
-                item = CallBackConverter.Decode(data.Buffer, ref index);
+                var item = CallBackConverter.Decode(data.Buffer, ref index);
 
                 if (item != null)
                 {
@@ -291,7 +290,7 @@ namespace Lib.Network.Tcp
                     outList.AddRange(BitConverter.GetBytes(frameIn));
                     outList.AddRange(BitConverter.GetBytes(frameOut));
                     // 16 is the byte length of the Guid that follows.
-                    outList.AddRange(BitConverter.GetBytes((uint)(16)));
+                    outList.AddRange(BitConverter.GetBytes((uint)16));
                     outList.AddRange(protectionID.ToByteArray());
                     // The stamp uses the local clock when the command is built, read once. The year
                     // goes out as a short and the other fields as single bytes.
@@ -307,7 +306,7 @@ namespace Lib.Network.Tcp
                     outList.AddRange(nameAll);
                     // A zero comment length, with no comment bytes following it.
                     outList.Add(0);// comments length
-                    outList.AddRange(BitConverter.GetBytes((uint)(16)));
+                    outList.AddRange(BitConverter.GetBytes((uint)16));
                     outList.AddRange(commandId.ToByteArray());
                     outList.AddRange(BitConverter.GetBytes(0x4F344449));
 
@@ -741,7 +740,7 @@ namespace Lib.Network.Tcp
                 Datas.SBaseCmd sendCmd = new() { StartMark = 0x49344449, cmdType = CommandTypeEnum.GetE2EDelayTestPatternReady_143 };
                 outList.AddRange(sendCmd.StructToBytes());
                 outList.AddRange(BitConverter.GetBytes((uint)analyseCamId));
-                outList.AddRange(BitConverter.GetBytes((uint)(16)));
+                outList.AddRange(BitConverter.GetBytes((uint)16));
                 outList.AddRange(messageId.ToByteArray());
                 outList.AddRange(BitConverter.GetBytes(0x4F344449));
 

@@ -307,8 +307,7 @@ namespace Lib.Network.Udp
                 {
                     int length = BitConverter.ToInt32(buffer, index);
                     index += 4;
-                    byte[] pic = buffer.ToCopy(index, length);
-                    this.Info.ConnectorPic = pic;
+                    this.Info.ConnectorPic = buffer.ToCopy(index, length);
                     index += length;
                 }
                 else if (MsgByte == (byte)ReturnTypeEnum.ExportLogsReply)
