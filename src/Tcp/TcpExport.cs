@@ -112,25 +112,25 @@ public sealed class TcpExport : TcpMessageBase
                 buffer.AddRange(BitConverter.GetBytes((uint)camid));
             }
             buffer.AddRange(audioMap);
-            List<byte> newlist = new List<byte>();
+            List<byte> flagBlock = new List<byte>();
             // Eight 4-byte slots (32 bytes) are always written, filled with their own index values
             // 0..7 before two bytes are overridden, so the block length stays fixed regardless of
             // the flags.
             for (int i = 0; i < 8; i++)
             {
-                newlist.AddRange(BitConverter.GetBytes(i));
+                flagBlock.AddRange(BitConverter.GetBytes(i));
             }
             // Only byte 0 of the first slot is touched; when the flag is false it keeps the value
             // from slot 0, which is also 0.
             if (isBurnOnTimeCode)
-                newlist[0] = 1;
+                flagBlock[0] = 1;
 
             // Byte 1 of the first slot carries the audio model only when the speed is above 1;
             // otherwise it stays 0 from the slot 0 value.
             if (nslsmspeed> 1)
-                newlist[1] = (byte)slsmaudiomodel;
+                flagBlock[1] = (byte)slsmaudiomodel;
 
-            buffer.AddRange(newlist);
+            buffer.AddRange(flagBlock);
             // Paths, names and keywords go out as UTF-16, ids and time strings as ASCII, so each
             // length below counts bytes, not characters.
             var filePathBytes = filePath.StringToBytes(Encoding.Unicode);
@@ -215,13 +215,13 @@ public sealed class TcpExport : TcpMessageBase
             // byte 1 of slot 0 unconditionally, with no speed check.
             for (var i=0;i<8;i++)
             {
-                var byt = BitConverter.GetBytes(i);
+                var slot = BitConverter.GetBytes(i);
                 if (i == 0)
                 {
-                    byt[0] = burnTimeCode;
-                    byt[1] = (byte)parameter.slsmaudiomodel;
+                    slot[0] = burnTimeCode;
+                    slot[1] = (byte)parameter.slsmaudiomodel;
                 }
-                buffer.AddRange(byt);
+                buffer.AddRange(slot);
             }
             buffer.AddRange(BitConverter.GetBytes(parameter.audioCount));
             buffer.AddRange(BitConverter.GetBytes(parameter.audioBitSample));

@@ -38,7 +38,7 @@ namespace Lib.Network.Tcp
             // On every connect or disconnect, any transfer still in flight is reported as Error
             // and dropped, because its reply can no longer arrive on this connection. After a
             // successful connect, the start-work command is sent again.
-            ConnectedEvent = delegate(string ip, bool args)
+            ConnectedEvent = delegate(string ip, bool isConnected)
             {
                 if (_currentTask != null)
                 {
@@ -47,7 +47,7 @@ namespace Lib.Network.Tcp
                     _currentTask = null;
                 }
 
-                if (args)
+                if (isConnected)
                 {
                     BMR_StartWork();
                 }

@@ -368,30 +368,30 @@ namespace Lib.Network.Udp
                 }
                 else if (MsgByte == (byte)ReturnTypeEnum.DiskCapacityReply)
                 {
-                    DiskCapacity temp = new DiskCapacity();
-                    index = temp.Decode(buffer, index);
+                    DiskCapacity diskCapacity = new DiskCapacity();
+                    index = diskCapacity.Decode(buffer, index);
                     // Entries are keyed by drive letter, so a repeated reply replaces the earlier
                     // entry instead of being added twice.
-                    if (this.Info.DiskCapacity.ContainsKey(temp.DriveLetter))
+                    if (this.Info.DiskCapacity.ContainsKey(diskCapacity.DriveLetter))
                     {
-                        this.Info.DiskCapacity[temp.DriveLetter] = temp;
+                        this.Info.DiskCapacity[diskCapacity.DriveLetter] = diskCapacity;
                     }
                     else
                     {
-                        this.Info.DiskCapacity.Add(temp.DriveLetter, temp);
+                        this.Info.DiskCapacity.Add(diskCapacity.DriveLetter, diskCapacity);
                     }
                 }
                 else if (MsgByte == (byte)ReturnTypeEnum.GetBackEndVersionReply)
                 {
-                    BackendVerion backendVerion = new BackendVerion();
-                    index = backendVerion.Decode(buffer, index);
-                    this.Info.BackendVersion = backendVerion.Version;
+                    BackendVerion backendVersion = new BackendVerion();
+                    index = backendVersion.Decode(buffer, index);
+                    this.Info.BackendVersion = backendVersion.Version;
                 }
                 else if (MsgByte == (byte)ReturnTypeEnum.GetProtocolVersionReply)
                 {
-                    ProtocolVerion temp = new ProtocolVerion();
-                    index = temp.Decode(buffer, index);
-                    this.Info.ProtocolVersion = temp.Version;
+                    ProtocolVerion protocolVersion = new ProtocolVerion();
+                    index = protocolVersion.Decode(buffer, index);
+                    this.Info.ProtocolVersion = protocolVersion.Version;
                 }
                 else
                 {
@@ -561,15 +561,15 @@ namespace Lib.Network.Udp
         {
             try
             {
-                byte[] temp = Encoding.UTF8.GetBytes(config);
+                byte[] configBytes = Encoding.UTF8.GetBytes(config);
                 List<byte> buffer = new List<byte>();
                 AddHeader(buffer);
 
                 buffer.Add((byte)DogCmdTypeEnum.ImportConfig);
                 // The body is a 4-byte byte count followed by the UTF-8 bytes. For example, "ab"
                 // is sent as 02 00 00 00 61 62.
-                buffer.AddRange(BitConverter.GetBytes((uint)temp.Length));
-                buffer.AddRange(temp);
+                buffer.AddRange(BitConverter.GetBytes((uint)configBytes.Length));
+                buffer.AddRange(configBytes);
 
                 AddFooter(buffer);
                 Send(buffer.ToArray());
