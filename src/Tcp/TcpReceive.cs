@@ -53,8 +53,8 @@ namespace Lib.Network.Tcp
                     // With IsCache set, the cached decoder is used; that cache is cleared in
                     // Dispose. index is advanced past the notifications so the footer check can
                     // start where decoding ended.
-                    var notifys = IsCache ? BackendConverter.DecodeUseCache(data.Buffer, ref index) : BackendConverter.Decode(data.Buffer, ref index);
-                    messagescount = notifys.Count;
+                    var notifications = IsCache ? BackendConverter.DecodeUseCache(data.Buffer, ref index) : BackendConverter.Decode(data.Buffer, ref index);
+                    messagescount = notifications.Count;
                     // A failed footer check is only logged with the item count. The notifications
                     // are still raised to subscribers.
                     if (!CheckFooter(data, index))
@@ -62,7 +62,7 @@ namespace Lib.Network.Tcp
                         Logger.Info(LogType, $"BroadcastNotifications item count {messagescount}");
 
                     }
-                    ReceivedEvent?.Invoke(IpAddress, notifys, BroadCastType.TCP);
+                    ReceivedEvent?.Invoke(IpAddress, notifications, BroadCastType.TCP);
                 }
             }
             catch (Exception ex)

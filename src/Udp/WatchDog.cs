@@ -403,8 +403,8 @@ namespace Lib.Network.Udp
                 // listeners are still notified.
                 if (buffer.Length >= (index + 4))
                 {
-                    uint fmsgOut = BitConverter.ToUInt32(buffer, index);
-                    if (fmsgOut != 0x4F344449)
+                    uint footer = BitConverter.ToUInt32(buffer, index);
+                    if (footer != 0x4F344449)
                     {
                         Lib.Log.Logger.Error(_logType, "BackendWachDogCmd : Bad Footer Received  on Backend " + receiveEP.Address?.ToString() + ", Port: " + this._localPort.ToString());
                     }
